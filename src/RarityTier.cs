@@ -1,0 +1,4 @@
+/// <summary>
+/// Tier a RarityRule applies to.
+/// </summary>
+public enum RarityTier { Common, Rare, Epic, Legendary }

@@ -1,0 +1,12 @@
+/// <summary>
+/// Kind of upgrade.
+/// </summary>
+public enum UpgradeType
+{
+    PickupRadius,
+    MoveSpeed,
+    MaxHP,
+    Damage,
+    FireRate,
+    FullHeal
+}
