@@ -41,7 +41,7 @@ public static class ExampleScene
         _orb = Child(prefabs, "XPOrb").AddComponent<XPOrb>();
         _orb.gameObject.AddComponent<SpriteRenderer>().sprite = _sprite;
         var slime = Enemy(prefabs, "Slime", 3, 1.5f, 1f, 1);
-        var bat = Enemy(prefabs, "Bat", 1, 2.5f, 1f, 1);
+        var bat = Enemy(prefabs, "Bat", 1, 2.5f, 1f, 2);
         var ghoul = Enemy(prefabs, "Ghoul", 8, 1.2f, 1f, 3);
         var miniBosses = new GameObject[4];
         for (int i = 0; i < 4; i++)

@@ -41,7 +41,7 @@ public static class Program
                 typeof(GameFlowManager).GetMethod(words[1]).Invoke(ExampleScene.Flow, null);
                 break;
             case "wait" when words.Length == 2 && numbers && x >= 0f:
-                for (int i = Mathf.RoundToInt(x / FrameSeconds); i > 0 && !_quit; i--)
+                for (int i = Mathf.RoundToInt(x / FrameSeconds); i > 0; i--)
                 {
                     if (Time.timeScale > 0f) Contacts();
                     EngineHost.RunFrame(FrameSeconds);
@@ -52,7 +52,7 @@ public static class Program
                 break;
             case "hit" when words.Length == 2 && numbers:
                 foreach (var enemy in new List<EnemyChase>(EnemyRegistry.Instance.Enemies))
-                    enemy.GetComponent<Health>().TakeDamage((int)x);
+                    enemy.GetComponent<Health>()?.TakeDamage((int)x);
                 break;
             default:
                 return false;

@@ -60,7 +60,7 @@ namespace UnityEngine
             }
             var type = value?.GetType();
             // A serializable struct is a value: its boxed copy gets its own fields remapped.
-            if (type != null && type.IsValueType && !type.IsPrimitive && (type.Attributes & TypeAttributes.Serializable) != 0)
+            if (type != null && type.IsValueType && !type.IsPrimitive && type.IsDefined(typeof(SerializableAttribute), false))
                 CopyFields(type, value, value, map);
             return value;
         }
@@ -224,7 +224,6 @@ namespace UnityEngine
 
         public GameObject gameObject { get; internal set; }
         public Transform transform => gameObject.transform;
-        public string tag => gameObject.tag;
 
         public bool CompareTag(string tag) => gameObject.CompareTag(tag);
         public T GetComponent<T>() => gameObject.GetComponent<T>();
