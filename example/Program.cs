@@ -50,7 +50,7 @@ public static class Program
             case "move" when words.Length == 3 && numbers:
                 ExampleScene.Player.position = new Vector3(x, y, 0f);
                 break;
-            case "hit" when words.Length == 2 && numbers:
+            case "hit" when words.Length == 2 && numbers && x == (int)x:
                 foreach (var enemy in new List<EnemyChase>(EnemyRegistry.Instance.Enemies))
                     enemy.GetComponent<Health>()?.TakeDamage((int)x);
                 break;
@@ -73,7 +73,9 @@ public static class Program
         var contact = new Collision2D(playerCollider);
         foreach (var enemy in EnemyRegistry.Instance.Enemies)
         {
-            float reach = enemy.GetComponent<CircleCollider2D>().radius * enemy.transform.lossyScale.x + playerCollider.radius;
+            var collider = enemy.GetComponent<CircleCollider2D>();
+            if (!collider) continue;
+            float reach = collider.radius * enemy.transform.lossyScale.x + playerCollider.radius;
             if (Vector3.Distance(enemy.transform.position, player.position) <= reach)
                 enemy.SendMessage("OnCollisionStay2D", contact);
         }

@@ -182,7 +182,7 @@ namespace UnityEngine.Tilemaps
 
         public TileBase GetTile(Vector3Int position) => _tiles.TryGetValue(position, out var tile) ? tile : null;
 
-        public void SetTile(Vector3Int position, TileBase tile)
+        private void SetTile(Vector3Int position, TileBase tile)
         {
             if (!tile)
             {
