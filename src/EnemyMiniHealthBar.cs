@@ -107,9 +107,19 @@ public sealed class EnemyMiniHealthBar : MonoBehaviour
 
         // If we’re recreating, make sure we don’t duplicate in Play Mode
         var old = transform.Find("MiniHealthBar");
-        // In edit mode the old child stays, so a second "MiniHealthBar" can build up.
         if (old != null && Application.isPlaying)
             Destroy(old.gameObject);
+        // In edit mode the bar kept from before a reload or recompile is taken back, so no second
+        // "MiniHealthBar" builds up.
+        else if (old != null && old.Find("Back") && old.Find("Fill"))
+        {
+            _barRoot = old;
+            _backSR = old.Find("Back").GetComponent<SpriteRenderer>();
+            _fillSR = old.Find("Fill").GetComponent<SpriteRenderer>();
+            _backSR.sprite = _pixelSprite;
+            _fillSR.sprite = _pixelSprite;
+            return;
+        }
 
         _barRoot = new GameObject("MiniHealthBar").transform;
         _barRoot.SetParent(transform, false);

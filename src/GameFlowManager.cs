@@ -185,17 +185,17 @@ public sealed class GameFlowManager : MonoBehaviour
         if (EnemyRegistry.Instance && chase)
             EnemyRegistry.Instance.Register(chase);
 
-        // Shows "/4" whatever miniBossCount is set to.
-        if (bossText) bossText.text = $"MINI BOSS {minuteIndex}/4!";
+        string label = $"MINI BOSS {minuteIndex}/{miniBossCount}!";
+        if (bossText) bossText.text = label;
 
         // Optional: clear the "MINI BOSS..." text when it dies
         var hp = go.GetComponent<Health>();
         if (hp != null)
         {
-            // Captures bossText, so this also clears any newer boss text that is showing.
+            // Only this boss's own label is cleared, not a newer boss text that is showing.
             hp.Died += () =>
             {
-                if (bossText) bossText.text = "";
+                if (bossText && bossText.text == label) bossText.text = "";
             };
         }
     }
