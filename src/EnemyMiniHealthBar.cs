@@ -254,7 +254,6 @@ public sealed class EnemyMiniHealthBar : MonoBehaviour
 
     private bool CanBuildInThisContext()
     {
-        _ = Application.isPlaying;
         return true;
     }
 
