@@ -171,14 +171,14 @@ public sealed class EnemyMiniHealthBar : MonoBehaviour
         if (_backSR == null) return;
 
         // keep scale sane
-        float ppu = Mathf.Max(0.000001f, pixelsToWorld);
+        float unitsPerPixel = Mathf.Max(0.000001f, pixelsToWorld);
 
         int totalWidthPx = fillWidthPx + backPadXPx * 2;
         // With the defaults the background is 12+2=14 by 2+2=4 pixels, i.e. 0.112 by 0.032 world
         // units.
         int totalHeightPx = (backHeightOverridePx > 0) ? backHeightOverridePx : fillHeightPx + backPadYPx * 2;
 
-        _backSR.transform.localScale = new Vector3(totalWidthPx * ppu, totalHeightPx * ppu, 1f);
+        _backSR.transform.localScale = new Vector3(totalWidthPx * unitsPerPixel, totalHeightPx * unitsPerPixel, 1f);
         _backSR.transform.localPosition = Vector3.zero;
     }
 
@@ -187,20 +187,20 @@ public sealed class EnemyMiniHealthBar : MonoBehaviour
         if (_fillSR == null) return;
         pct = Mathf.Clamp01(pct);
 
-        float ppu = Mathf.Max(0.000001f, pixelsToWorld);
+        float unitsPerPixel = Mathf.Max(0.000001f, pixelsToWorld);
 
         // At 50% of 12 pixels the fill is 6 pixels; rounding snaps the bar to whole pixels.
         int fillPx = Mathf.RoundToInt(fillWidthPx * pct);
         fillPx = Mathf.Clamp(fillPx, 0, fillWidthPx);
 
         // Width shrinks from the right, anchored at the left edge
-        float widthWorld = fillPx * ppu;
-        float heightWorld = fillHeightPx * ppu;
+        float widthWorld = fillPx * unitsPerPixel;
+        float heightWorld = fillHeightPx * unitsPerPixel;
 
         _fillSR.transform.localScale = new Vector3(widthWorld, heightWorld, 1f);
 
         // Anchored to the left edge of the full fill width, so the bar empties toward the left.
-        float leftEdge = -(fillWidthPx * ppu) * 0.5f;
+        float leftEdge = -(fillWidthPx * unitsPerPixel) * 0.5f;
         _fillSR.transform.localPosition = new Vector3(leftEdge + widthWorld * 0.5f, 0f, 0f);
 
         // Hidden at zero width, since a zero scale gives nothing to draw.
