@@ -148,17 +148,16 @@ public sealed class InfiniteGrassTilemap : MonoBehaviour
 
         var bounds = new BoundsInt(cellStartX, cellStartY, 0, chunkSize, chunkSize, 1);
 
-        // SetTilesBlock fills x fastest, then y, so the x/y swap below keeps each tile at its own
-        // cell.
+        // SetTilesBlock fills x fastest, then y, so y is the outer loop.
         var blockTiles = new TileBase[chunkSize * chunkSize];
 
         int i = 0;
-        for (int x = 0; x < chunkSize; x++)
+        for (int y = 0; y < chunkSize; y++)
         {
-            for (int y = 0; y < chunkSize; y++)
+            for (int x = 0; x < chunkSize; x++)
             {
-                int tileX = cellStartX + y;
-                int tileY = cellStartY + x;
+                int tileX = cellStartX + x;
+                int tileY = cellStartY + y;
 
                 // Assign tile based on deterministic noise
                 blockTiles[i++] = PickGrassVariant(tileX, tileY);
